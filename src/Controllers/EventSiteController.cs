@@ -51,7 +51,7 @@ namespace EventSite.Controllers
                     return Json(QuerySymbolList(data, "0"));
 
                 case "cl":
-                  return Json(QuerySymbolList(data, "0"));
+                  return Json(QuerySymbolList(data, "3"));
 
                 case "craw":
                     return Json((GetCraw(data)));
@@ -202,7 +202,7 @@ namespace EventSite.Controllers
                 SymbolList.Add(item);
             }
 
-            // Kind "3" entries are added only when kind is "3". Both callers in Query pass "0".
+            // Kind "3" entries are added only when kind is "3", which "cl" passes and "sl" does not.
             if (kind == "3")
             {
                 var result_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
