@@ -9,6 +9,7 @@ using System.Web.Routing;
 using System.Web.Script.Serialization;
 using EventSite.Controllers;
 using EventSite.Models;
+using EventSite.Services;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -16,7 +17,8 @@ namespace EventSite.Tests
 {
     /// <summary>
     /// A price store in a temp folder, named in WEBQUERY_DATA: symbol 1_1101 closes at 100.00 on
-    /// every day from six years ago, but 200.00 yesterday; the others hold one close each.
+    /// every day from six years ago, but 200.00 yesterday; the others hold one close each, 2_2201's
+    /// two years ago.
     /// </summary>
     public class PriceStoreFolder : IDisposable
     {
@@ -34,7 +36,7 @@ namespace EventSite.Tests
                 "3,1,2,3301,Fund,2023/07/03,2",
                 "3,2,2,3302,Bond,2025/02/03,3"
             });
-            var prices = new List<string> { "market,stkCode,priceDate,closedPrice", "1,1102,2026/01/05,139", "2,2201,2026/01/05,31181", "2,3301,2026/01/05,4550", "2,3302,2026/01/05,12345" };
+            var prices = new List<string> { "market,stkCode,priceDate,closedPrice", "1,1102,2026/01/05,139", "2,2201," + DateTime.Today.AddYears(-2).ToString("yyyy/MM/dd") + ",31181", "2,3301,2026/01/05,4550", "2,3302,2026/01/05,12345" };
             for (DateTime day = DateTime.Today.AddYears(-6); day < DateTime.Today; day = day.AddDays(1))
             {
                 prices.Add("1,1101," + day.ToString("yyyy/MM/dd") + (day == DateTime.Today.AddDays(-1) ? ",20000" : ",10000"));
@@ -125,6 +127,9 @@ namespace EventSite.Tests
             Assert.Equal(200d, (double)his.Last["data"]);
 
             Assert.Empty(Query(new CalcData { QueryType = "his", SymbolId = "9_9999" })["his"]);
+
+            // The reply holds numbers and arrays, which log() writes as text.
+            Assert.Contains("decimalPoint:2", new KGItwPubRSPHisClosedPriceServices().Query(new CalcData { SymbolId = "1_1101", StartDate = "2026/01/05", EndDate = "2026/01/05" }).log());
         }
 
         [Fact]
@@ -138,6 +143,13 @@ namespace EventSite.Tests
             Assert.Equal(100d, (double)json["divCostThreeYear"]);
             Assert.Equal(100d, (double)json["divCostThreeDot"]);
             Assert.Equal(100d, (double)json["divCostFiveDot"]);
+
+            // 2_2201 last closed two years ago, so fewer than 60 charge days come back: 36, of 3
+            // shares each, and none in the last year.
+            JToken halted = Query(new CalcData { QueryType = "roi", SymbolId = "2_2201", ChargeDays = new List<string> { chargeDay }, Pmt = 1000 });
+            Assert.Equal(-100d, (double)halted["divCostThreeYear"]);
+            Assert.Equal(-6.46d, (double)halted["divCostThreeDot"]);
+            Assert.Equal(-43.87d, (double)halted["divCostFiveDot"]);
         }
 
         [Fact]
@@ -154,7 +166,7 @@ namespace EventSite.Tests
         [Fact]
         public void CrawListsKindThreeLastNewestFirstAndIsKeptInTheSession()
         {
-            JToken first = Query(new CalcData { QueryType = "craw" })["Result"];
+            JToken first = Query(new CalcData { QueryType = "craw" });
             Assert.Equal(new[] { "Chips(1101)", "Steel(1102)", "Tech(2201)", "Bond(3302)", "Fund(3301)" }, first.Select(s => (string)s["StockName"]));
             Assert.Equal(new[] { "200.00", "139", "311.81", "12.345", "45.50" }, first.Select(s => (string)s["StockPrice"]));
 
@@ -162,7 +174,7 @@ namespace EventSite.Tests
             Environment.SetEnvironmentVariable("WEBQUERY_DATA", Path.Combine(store.Folder, "missing"));
             try
             {
-                Assert.Equal(first, Query(new CalcData { QueryType = "craw" })["Result"]);
+                Assert.Equal(first, Query(new CalcData { QueryType = "craw" }));
             }
             finally
             {

@@ -54,7 +54,7 @@ namespace EventSite.Controllers
                   return Json(QuerySymbolList(data, "3"));
 
                 case "craw":
-                    return Json((GetCraw(data)));
+                    return Json(GetCraw(data).Result);
 
                 default:
                     return Json(new { http_code = 0, count = 0 });
@@ -404,10 +404,9 @@ namespace EventSite.Controllers
 
             int qty = 1;
             if (listYearAgoDate.Count>0){
-                // Integer division by 60 treats the returned charge dates as 60 per unit of the
-                // monthly amount (five years of one charge a month). Fewer than 60 dates gives qty
-                // 0, which makes the return ratios divide by zero.
-                qty = listYearAgoDate.Count / 60;
+                // The monthly amount is paid on each charge day, so a month costs Pmt times the
+                // number of charge days.
+                qty = data.ChargeDays.Count;
             }
            
             int threeGetMoney = data.Pmt * qty * 36;
@@ -491,7 +490,7 @@ namespace EventSite.Controllers
         public string GetClientIP()
         {
           
-            string ip = HttpContext.Request.ServerVariables["HTTP_X_FORSYSRDED_FOR"];
+            string ip = HttpContext.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
             if (string.IsNullOrEmpty(ip))
             {
                

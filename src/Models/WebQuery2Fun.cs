@@ -175,8 +175,8 @@ namespace EventSite.Models
         }
 
         /// <summary>
-        /// The cast to string throws InvalidCastException for any value that is not a string, such
-        /// as JArray, JObject, or numbers.
+        /// Header and Body as "key:value" text; values that are not strings, such as JArray,
+        /// JObject or numbers, are written as their text.
         /// </summary>
         public string log()
         {
@@ -184,12 +184,12 @@ namespace EventSite.Models
             list.Add("Header");
             foreach (var kv in Header)
             {
-                list.Add(kv.Key + ":" + (string)kv.Value);
+                list.Add(kv.Key + ":" + Convert.ToString(kv.Value));
             }
             list.Add("Body");
             foreach (var kv in Body)
             {
-                list.Add(kv.Key + ":" + (string)kv.Value);
+                list.Add(kv.Key + ":" + Convert.ToString(kv.Value));
             }
             string res = String.Join(",", list.ToArray());
             return res;
@@ -202,9 +202,8 @@ namespace EventSite.Models
                 try
                 {
                     // After deserialization, table fields arrive as JArray. The converted list is
-                    // written back so that the next call fails the cast and returns an empty list
-                    // with ErrCode 9997.
-                    JArray srcData = (JArray)Body[datafield];
+                    // written back, and a later call reads it again as an array.
+                    JArray srcData = JArray.FromObject(Body[datafield]);
                     result = srcData.ToObject<List<Dictionary<string, object>>>();
                     Body[datafield] = result;
                 }
@@ -217,8 +216,7 @@ namespace EventSite.Models
             }
             else
             {
-                // A missing field is added as an empty list, so later reads of it succeed. A
-                // second call finds that list and then fails the JArray cast.
+                // A missing field is added as an empty list, so later reads of it succeed.
                 Body.Add(datafield, result);
             }
             return result;
