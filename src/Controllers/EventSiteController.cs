@@ -61,7 +61,7 @@ namespace EventSite.Controllers
             }
         }
 
-        public class Test {
+        public class DisplayStock {
             public string Rank { get; set; }
             public string StockName { get; set; }
             public string StockTrade { get; set; }
@@ -74,8 +74,8 @@ namespace EventSite.Controllers
 
         private async Task<object>  GetCraw(CalcData data) {
 
-            var newData = new List<Test>();
-            var newDataOrderDesc = new List<Test>();
+            var newData = new List<DisplayStock>();
+            var newDataOrderDesc = new List<DisplayStock>();
 
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -85,8 +85,8 @@ namespace EventSite.Controllers
             if (Session["data"] != null)
             {
 
-                var returnData = new List<Test>();
-                returnData = (List<Test>)Session["data"];
+                var returnData = new List<DisplayStock>();
+                returnData = (List<DisplayStock>)Session["data"];
 
                 return returnData; 
             }
@@ -98,19 +98,19 @@ namespace EventSite.Controllers
             foreach (var item in SymbolList)
             {
 
-                Test test = new Test();
-                test.Rank = item.rankNum.ToString();
-                test.StockName = !string.IsNullOrEmpty(item.stkCode) ?(item.stkName + "(" + item.stkCode+")") : item.stkName;
-                test.StockTrade = string.Empty;
-                test.StockPrice = item.closedPrice.ToString();
+                DisplayStock displayStock = new DisplayStock();
+                displayStock.Rank = item.rankNum.ToString();
+                displayStock.StockName = !string.IsNullOrEmpty(item.stkCode) ?(item.stkName + "(" + item.stkCode+")") : item.stkName;
+                displayStock.StockTrade = string.Empty;
+                displayStock.StockPrice = item.closedPrice.ToString();
                 if (item.decimalPoint > 0){
                     // closedPrice is a scaled integer. Inserting a point decimalPoint digits from
                     // the right rescales it: 12345 with 2 becomes "123.45". A value with fewer
                     // digits than decimalPoint makes Insert throw.
-                    test.StockPrice = test.StockPrice.Insert(test.StockPrice.Length - item.decimalPoint, ".");
+                    displayStock.StockPrice = displayStock.StockPrice.Insert(displayStock.StockPrice.Length - item.decimalPoint, ".");
                 }
-                test.onlineDate = item.onlineDate;
-                newData.Add(test);
+                displayStock.onlineDate = item.onlineDate;
+                newData.Add(displayStock);
             }
 
  
@@ -119,17 +119,17 @@ namespace EventSite.Controllers
             List<StockModel> SymbolList_twse = result_twse;
             foreach (var item in SymbolList_twse)
             {
-                Test test = new Test();
-                test.Rank = item.rankNum.ToString();
-                test.StockName = !string.IsNullOrEmpty(item.stkCode) ? (item.stkName + "(" + item.stkCode + ")") : item.stkName;
-                test.StockTrade = string.Empty;
-                test.StockPrice = item.closedPrice.ToString();
+                DisplayStock displayStock = new DisplayStock();
+                displayStock.Rank = item.rankNum.ToString();
+                displayStock.StockName = !string.IsNullOrEmpty(item.stkCode) ? (item.stkName + "(" + item.stkCode + ")") : item.stkName;
+                displayStock.StockTrade = string.Empty;
+                displayStock.StockPrice = item.closedPrice.ToString();
                 if (item.decimalPoint > 0)
                 {
-                    test.StockPrice = test.StockPrice.Insert(test.StockPrice.Length - item.decimalPoint, ".");
+                    displayStock.StockPrice = displayStock.StockPrice.Insert(displayStock.StockPrice.Length - item.decimalPoint, ".");
                 }
-                test.onlineDate = item.onlineDate;
-                newData.Add(test);
+                displayStock.onlineDate = item.onlineDate;
+                newData.Add(displayStock);
             }
            
             var result_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
@@ -137,17 +137,17 @@ namespace EventSite.Controllers
             List<StockModel> SymbolList_both = result_both;
             foreach (var item in SymbolList_both)
             {
-                Test test = new Test();
-                test.Rank = item.rankNum.ToString();
-                test.StockName = !string.IsNullOrEmpty(item.stkCode) ? (item.stkName + "(" + item.stkCode + ")") : item.stkName;
-                test.StockTrade = string.Empty;
-                test.StockPrice = item.closedPrice.ToString();
+                DisplayStock displayStock = new DisplayStock();
+                displayStock.Rank = item.rankNum.ToString();
+                displayStock.StockName = !string.IsNullOrEmpty(item.stkCode) ? (item.stkName + "(" + item.stkCode + ")") : item.stkName;
+                displayStock.StockTrade = string.Empty;
+                displayStock.StockPrice = item.closedPrice.ToString();
                 if (item.decimalPoint > 0)
                 {
-                    test.StockPrice = test.StockPrice.Insert(test.StockPrice.Length - item.decimalPoint, ".");
+                    displayStock.StockPrice = displayStock.StockPrice.Insert(displayStock.StockPrice.Length - item.decimalPoint, ".");
                 }
-                test.onlineDate = item.onlineDate;
-                newDataOrderDesc.Add(test);
+                displayStock.onlineDate = item.onlineDate;
+                newDataOrderDesc.Add(displayStock);
             }
 
 
@@ -256,7 +256,7 @@ namespace EventSite.Controllers
         /// <param name="data">股票參數</param>
         /// <param name="type">過去三個月或者5年</param>
         /// <returns></returns>
-        private List<ClosedPrice> GetStockHitory(CalcData data, string type)
+        private List<ClosedPrice> GetStockHistory(CalcData data, string type)
         {
            
         
@@ -299,7 +299,7 @@ namespace EventSite.Controllers
         /// <returns></returns>
         private object GetStockChartHistory(object data)
         {
-            List<ClosedPrice> result = GetStockHitory((dynamic)data, "his");
+            List<ClosedPrice> result = GetStockHistory((dynamic)data, "his");
             List<object>returnData = new List<object>();
              result.ForEach(s => 
              {
@@ -350,7 +350,7 @@ namespace EventSite.Controllers
             DateTime fiveYearAgoDate = todayDate.AddYears(-5);
 
             //計算前五年
-            List<ClosedPrice> finalResult = GetStockHitory((dynamic)data, "his");
+            List<ClosedPrice> finalResult = GetStockHistory((dynamic)data, "his");
 
 
 
@@ -415,11 +415,11 @@ namespace EventSite.Controllers
           // Each ratio is (value of the shares held today − total paid) / total paid × 100,
           // rounded to 2 places. A 1000 payment, qty 1, 12 months and 13200 current value gives
           // 10.
-          double divCostThreeYear =  Math.Round(Convert.ToDouble((((todayClosedPrice * oneStock) - ((data.Pmt * qty) * 12)) / ((data.Pmt * qty) * 12))*100), 2);
+          double divCostOneYear =  Math.Round(Convert.ToDouble((((todayClosedPrice * oneStock) - ((data.Pmt * qty) * 12)) / ((data.Pmt * qty) * 12))*100), 2);
           double divCostThreeDot =  Math.Round(Convert.ToDouble((((todayClosedPrice * threeStock) - ((data.Pmt * qty) * 12 * 3))/ ((data.Pmt * qty) * 12 * 3)) * 100), 2);
           double divCostFiveDot =   Math.Round(Convert.ToDouble((((todayClosedPrice * totalStock) - ((data.Pmt * qty) * 12 * 5)) / ((data.Pmt * qty) * 12 * 5)) * 100), 2);
         
-          return new { his = result, nowRmb = threeStock, nowDollar = value, divCostThreeYear = divCostThreeYear, divCostThreeDot = divCostThreeDot, divCostFiveDot = divCostFiveDot };
+          return new { his = result, nowRmb = threeStock, nowDollar = value, divCostThreeYear = divCostOneYear, divCostThreeDot = divCostThreeDot, divCostFiveDot = divCostFiveDot };
         }
 
         /// <summary>

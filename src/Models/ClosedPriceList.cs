@@ -51,7 +51,7 @@ namespace EventSite.Models
     /// <summary>
     /// Wrapper for a JSON object holding a data array of Datum.
     /// </summary>
-    public class TestClass {
+    public class DatumList {
         public List<Datum> data { get; set; }
     }
 }

@@ -49,14 +49,12 @@ namespace EventSite.Models
             int ret = -2;
             outputJson = "";
 
-            TimeSpan serviceEndTime = new TimeSpan(DateTime.Now.Ticks);
+            TimeSpan serviceStartTime = new TimeSpan(DateTime.Now.Ticks);
 
             // 呼叫OTS Web API
             OTSWebQueryCOM  oTSWebQueryCOM = new OTSWebQueryCOM();
             try
             {
-                var serviceStartTime = new TimeSpan(DateTime.Now.Ticks);
-
                 // functionID is not passed on. Only inputJson reaches the service.
                 outputJson = oTSWebQueryCOM.GetJsonResult(inputJson);
                 ret = 1;
@@ -68,7 +66,7 @@ namespace EventSite.Models
             }
             finally
             {
-                var serviceEndTimeSpan = (new TimeSpan(DateTime.Now.Ticks).Subtract(serviceEndTime)).Duration();
+                var serviceEndTimeSpan = (new TimeSpan(DateTime.Now.Ticks).Subtract(serviceStartTime)).Duration();
             }
 
             return ret;

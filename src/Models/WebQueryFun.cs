@@ -84,12 +84,12 @@ namespace EventSite.Models
             // above stay in place.
             try
             {
-                var session = HttpContext.Current;
+                var context = HttpContext.Current;
                 TrustInfo ssinfo = new TrustInfo("y","20","127.0.0.1","0","0","","",new TrustFlag()) { };
                 // Outside a session, a random 8-character value stands in for the session ID.
                 // HttpContext.Current is null off a request thread, which throws here and is
                 // caught.
-                wqIn.ustrASessionID = (session.Session == null) ? Guid.NewGuid().ToString().Substring(0, 8) : session.Session.SessionID;
+                wqIn.ustrASessionID = (context.Session == null) ? Guid.NewGuid().ToString().Substring(0, 8) : context.Session.SessionID;
                 if (ssinfo != null)
                 {
                     // ssinfo is always built just above, so this check always passes and the
@@ -144,7 +144,7 @@ namespace EventSite.Models
             ResStr = "";
 
             bool isSuccess = false;
-            TimeSpan serviceEndTime = new TimeSpan(DateTime.Now.Ticks);
+            TimeSpan serviceStartTime = new TimeSpan(DateTime.Now.Ticks);
 
             using (WebQueryCOM wqueryCOM = new WebQueryCOM())
             {
@@ -158,8 +158,6 @@ namespace EventSite.Models
                     // The size must be set after objAData, because it is taken from the length of
                     // the encoded bytes.
                     wqIn.uintASize = (uint)wqIn.objAData.Length;
-
-                    var serviceStartTime = new TimeSpan(DateTime.Now.Ticks);
 
                     // Send Data
                     wqueryCOM.Timeout = 15000;
@@ -208,7 +206,7 @@ namespace EventSite.Models
                 finally
                 {
                     // The elapsed time is measured but never used.
-                    var serviceEndTimeSpan = (new TimeSpan(DateTime.Now.Ticks).Subtract(serviceEndTime)).Duration();
+                    var serviceEndTimeSpan = (new TimeSpan(DateTime.Now.Ticks).Subtract(serviceStartTime)).Duration();
 
                     // The object is disposed here and again by the using block, so Dispose runs
                     // twice.
