@@ -85,15 +85,10 @@ namespace EventSite.Controllers
             if (Session["data"] != null)
             {
 
-                var returnData = new List<DisplayStock>();
-                returnData = (List<DisplayStock>)Session["data"];
-
-                return returnData; 
+                return Session["data"];
             }
 
-            var result = _KGItwPubRSPSymbolListServices.Query(data, "1");
-
-            List<StockModel> SymbolList = result;
+            List<StockModel> SymbolList = _KGItwPubRSPSymbolListServices.Query(data, "1");
 
             foreach (var item in SymbolList)
             {
@@ -114,9 +109,7 @@ namespace EventSite.Controllers
             }
 
  
-          var result_twse = _KGItwPubRSPSymbolListServices.Query(data, "2");
-
-            List<StockModel> SymbolList_twse = result_twse;
+            List<StockModel> SymbolList_twse = _KGItwPubRSPSymbolListServices.Query(data, "2");
             foreach (var item in SymbolList_twse)
             {
                 DisplayStock displayStock = new DisplayStock();
@@ -132,9 +125,7 @@ namespace EventSite.Controllers
                 newData.Add(displayStock);
             }
            
-            var result_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
-          
-            List<StockModel> SymbolList_both = result_both;
+            List<StockModel> SymbolList_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
             foreach (var item in SymbolList_both)
             {
                 DisplayStock displayStock = new DisplayStock();
@@ -191,11 +182,9 @@ namespace EventSite.Controllers
         private object QuerySymbolList(CalcData data, string kind)
         {
         
-            var result = _KGItwPubRSPSymbolListServices.Query(data, "1");
-            List<StockModel> SymbolList = result;
+            List<StockModel> SymbolList = _KGItwPubRSPSymbolListServices.Query(data, "1");
 
-            var result_twse = _KGItwPubRSPSymbolListServices.Query(data, "2");
-            List<StockModel> SymbolList_twse = result_twse;
+            List<StockModel> SymbolList_twse = _KGItwPubRSPSymbolListServices.Query(data, "2");
 
             foreach (var item in SymbolList_twse)
             {
@@ -205,8 +194,7 @@ namespace EventSite.Controllers
             // Kind "3" entries are added only when kind is "3", which "cl" passes and "sl" does not.
             if (kind == "3")
             {
-                var result_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
-                List<StockModel> SymbolList_both = result_both;
+                List<StockModel> SymbolList_both = _KGItwPubRSPSymbolListServices.Query(data, "3");
                 foreach (var item in SymbolList_both)
                 {
                     SymbolList.Add(item);
@@ -226,15 +214,14 @@ namespace EventSite.Controllers
             // The annual percentage rate is converted to a monthly rate and rounded to 8 places
             // before calling Pmt. Nper is in years and is multiplied by 12 for monthly periods.
             var pmt = Math.Round(Financial.Pmt(Convert.ToDouble(Math.Round(data.Rate / 100m / 12m, 8)), 12 * data.Nper, 0, Convert.ToDouble(data.Fv), PaymentDue.EndOfPeriod));
-            // This builds -3 from a string, so RoundUp works at the thousands place. A payment of
-            // -12345 becomes 13000 once the sign is removed.
-            sbyte decimalPoint = Convert.ToSByte("-" + ((int)3).ToString());
+            // -3 makes RoundUp work at the thousands place. A payment of -12345 becomes 13000 once
+            // the sign is removed.
+            sbyte decimalPoint = -3;
             // Pmt is negative for a positive target, so the minus sign is removed from the text to
             // return a positive amount.
             var roundedUp = MathEx.RoundUp(pmt, decimalPoint).ToString().Replace("-", "");
 
-            decimal Pmt=  Convert.ToDecimal(roundedUp);
-            return Pmt;
+            return Convert.ToDecimal(roundedUp);
         }
 
         private object GetPmtPre(CalcData data)
@@ -297,9 +284,9 @@ namespace EventSite.Controllers
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private object GetStockChartHistory(object data)
+        private object GetStockChartHistory(CalcData data)
         {
-            List<ClosedPrice> result = GetStockHistory((dynamic)data, "his");
+            List<ClosedPrice> result = GetStockHistory(data, "his");
             List<object>returnData = new List<object>();
              result.ForEach(s => 
              {
@@ -350,14 +337,14 @@ namespace EventSite.Controllers
             DateTime fiveYearAgoDate = todayDate.AddYears(-5);
 
             //計算前五年
-            List<ClosedPrice> finalResult = GetStockHistory((dynamic)data, "his");
+            List<ClosedPrice> finalResult = GetStockHistory(data, "his");
 
 
 
             //當日股價
             ClosedPrice todayData = GetTodayStockData(todayDate,finalResult);
 
-            double todayClosedPrice = Convert.ToDouble(todayData.closedPrice);
+            double todayClosedPrice = todayData.closedPrice;
 
 
 
@@ -369,7 +356,6 @@ namespace EventSite.Controllers
             double totalStock = 0;
 
             //一年緩衝日期，將多餘日期扣除後才可計算
-            var YearAgoDateDeleted = listYearAgoDate.Where(s => Convert.ToInt32(oneYearAgoDate.ToString("yyyyMMdd")) >= Convert.ToInt32(s.priceDate.Replace("/", ""))).ToList();
             var YearAgoDateIncluded = listYearAgoDate.Where(s => Convert.ToInt32(oneYearAgoDate.ToString("yyyyMMdd")) <= Convert.ToInt32(s.priceDate.Replace("/", ""))).ToList();
 
             //最新一年的每日股票數
@@ -377,7 +363,7 @@ namespace EventSite.Controllers
              {
                  // Each charge date must also appear in the five-year history. If it does not,
                  // FirstOrDefault returns null and the dereference throws.
-                 var closePrice = Convert.ToDouble(finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice);
+                 var closePrice = finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice;
                  // Shares bought on a charge date are the payment divided by that day's close,
                  // rounded to a whole count with banker's rounding.
                  var calcOneYearPrice = Math.Round(data.Pmt / closePrice);
@@ -388,14 +374,14 @@ namespace EventSite.Controllers
             listYearAgoDate.Where(s => Convert.ToInt32(threeYearAgoDate.ToString("yyyyMMdd")) <= Convert.ToInt32(s.priceDate.Replace("/", ""))).ToList().ForEach(d =>
             {
                
-                var closePrice = Convert.ToDouble(finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice);
+                var closePrice = finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice;
                 var calcThreeYearPrice = Math.Round(data.Pmt / closePrice);
                 threeStock += calcThreeYearPrice;
                 result.Add(new { d = d.priceDate, c= closePrice,  p = calcThreeYearPrice });
             });
             listYearAgoDate.ForEach(d =>
               {
-                  var closePrice = Convert.ToDouble(finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice);
+                  var closePrice = finalResult.Where(s => s.priceDate == d.priceDate).FirstOrDefault().closedPrice;
                   var calcTotalYearPrice = Math.Round(data.Pmt / closePrice);
                   totalStock += calcTotalYearPrice;
               });
@@ -408,16 +394,14 @@ namespace EventSite.Controllers
                 // number of charge days.
                 qty = data.ChargeDays.Count;
             }
-           
-            int threeGetMoney = data.Pmt * qty * 36;
 
           double value =Math.Floor(threeStockValue);
           // Each ratio is (value of the shares held today − total paid) / total paid × 100,
           // rounded to 2 places. A 1000 payment, qty 1, 12 months and 13200 current value gives
           // 10.
-          double divCostOneYear =  Math.Round(Convert.ToDouble((((todayClosedPrice * oneStock) - ((data.Pmt * qty) * 12)) / ((data.Pmt * qty) * 12))*100), 2);
-          double divCostThreeDot =  Math.Round(Convert.ToDouble((((todayClosedPrice * threeStock) - ((data.Pmt * qty) * 12 * 3))/ ((data.Pmt * qty) * 12 * 3)) * 100), 2);
-          double divCostFiveDot =   Math.Round(Convert.ToDouble((((todayClosedPrice * totalStock) - ((data.Pmt * qty) * 12 * 5)) / ((data.Pmt * qty) * 12 * 5)) * 100), 2);
+          double divCostOneYear =  Math.Round((((todayClosedPrice * oneStock) - ((data.Pmt * qty) * 12)) / ((data.Pmt * qty) * 12))*100, 2);
+          double divCostThreeDot =  Math.Round((((todayClosedPrice * threeStock) - ((data.Pmt * qty) * 12 * 3))/ ((data.Pmt * qty) * 12 * 3)) * 100, 2);
+          double divCostFiveDot =   Math.Round((((todayClosedPrice * totalStock) - ((data.Pmt * qty) * 12 * 5)) / ((data.Pmt * qty) * 12 * 5)) * 100, 2);
         
           return new { his = result, nowRmb = threeStock, nowDollar = value, divCostThreeYear = divCostOneYear, divCostThreeDot = divCostThreeDot, divCostFiveDot = divCostFiveDot };
         }
@@ -431,7 +415,7 @@ namespace EventSite.Controllers
         private ClosedPrice GetTodayStockData(DateTime todayDate, List<ClosedPrice>finalResult) {
 
             var findDate = todayDate.Date.ToString("yyyyMM");
-            List<ClosedPrice> thisMonthClosedPrice = finalResult.Where(s => s.priceDate.Replace("/", "").ToString().Contains(findDate)).ToList();
+            List<ClosedPrice> thisMonthClosedPrice = finalResult.Where(s => s.priceDate.Replace("/", "").Contains(findDate)).ToList();
 
             //休市日直接用前一天的收盤價
             if (thisMonthClosedPrice.FirstOrDefault(s => s.priceDate.Replace("/", "") == todayDate.ToString("yyyyMMdd")) == null){
@@ -441,7 +425,7 @@ namespace EventSite.Controllers
        
                 if (Convert.ToInt32(latestDate.Replace("/", "")) > Convert.ToInt32(todayDate.ToString("yyyyMMdd"))) {
                     findDate = todayDate.AddMonths(-1).Date.ToString("yyyyMM");
-                    thisMonthClosedPrice = finalResult.Where(s => s.priceDate.Replace("/", "").ToString().Contains(findDate)).OrderByDescending(s => s.priceDate).ToList();
+                    thisMonthClosedPrice = finalResult.Where(s => s.priceDate.Replace("/", "").Contains(findDate)).OrderByDescending(s => s.priceDate).ToList();
                     return thisMonthClosedPrice.FirstOrDefault();
                }
 
@@ -479,7 +463,7 @@ namespace EventSite.Controllers
             {
                 s.decimalPoint = Convert.ToInt32(result.Body["decimalPoint"]);
                 
-                 s.closedPrice = SetPrice(Convert.ToDouble(s.closedPrice), s.decimalPoint);
+                 s.closedPrice = SetPrice(s.closedPrice, s.decimalPoint);
                 outPut.Add(s);
             });
 
@@ -504,7 +488,7 @@ namespace EventSite.Controllers
 
             // IPv6 loopback is normalized to the IPv4 form so local requests report the same
             // address.
-            if (ip.ToString() == "::1")
+            if (ip == "::1")
             {
                 ip = "127.0.0.1";
             }
