@@ -83,9 +83,9 @@ namespace EventSite.Models
             string outputJson = "";
             // The object is pre-built so that the error path always returns a non-null object with
             // empty Header and Body.
-            WebQuery2Res obj = new WebQuery2Res() { };
+            WebQuery2Res obj = new WebQuery2Res();
 
-            int rtn = (SendJson(functionID, inputJson, out outputJson));
+            int rtn = SendJson(functionID, inputJson, out outputJson);
 
             if (rtn == 1)
             {
@@ -178,7 +178,7 @@ namespace EventSite.Models
         /// </summary>
         public string log()
         {
-            var list = new List<string>() { };
+            var list = new List<string>();
             list.Add("Header");
             foreach (var kv in Header)
             {
@@ -189,12 +189,11 @@ namespace EventSite.Models
             {
                 list.Add(kv.Key + ":" + Convert.ToString(kv.Value));
             }
-            string res = String.Join(",", list.ToArray());
-            return res;
+            return String.Join(",", list.ToArray());
         }
         public List<Dictionary<string, object>> TransBodyList(string datafield)
         {
-            List<Dictionary<string, object>> result = new List<System.Collections.Generic.Dictionary<string, object>> { };
+            List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
             if (Body.ContainsKey(datafield))
             {
                 try
@@ -209,7 +208,7 @@ namespace EventSite.Models
                 {
                     this.ErrCode = "9997";
                     this.ErrMsg = "資料表格式轉換失敗(" + ex.Message + ")";
-                    return new List<Dictionary<string, object>> { };
+                    return new List<Dictionary<string, object>>();
                 }
             }
             else

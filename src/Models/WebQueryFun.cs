@@ -85,7 +85,7 @@ namespace EventSite.Models
             try
             {
                 var context = HttpContext.Current;
-                TrustInfo ssinfo = new TrustInfo("y","20","127.0.0.1","0","0","","",new TrustFlag()) { };
+                TrustInfo ssinfo = new TrustInfo("y","20","127.0.0.1","0","0","","",new TrustFlag());
                 // Outside a session, a random 8-character value stands in for the session ID.
                 // HttpContext.Current is null off a request thread, which throws here and is
                 // caught.
@@ -232,7 +232,7 @@ namespace EventSite.Models
             obj = null;
 
             // A non-zero code from SendJson is passed through unchanged, and obj stays null.
-            int rtn = (SendJson(FunctionID, ReqStr, out st));
+            int rtn = SendJson(FunctionID, ReqStr, out st);
             try
             {
                 if (rtn == 0)
